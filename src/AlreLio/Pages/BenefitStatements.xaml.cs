@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using PCLCrypto;
 using System.IO;
 using System.ComponentModel;
 using Splat;

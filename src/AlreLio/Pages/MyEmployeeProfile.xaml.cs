@@ -1,7 +1,6 @@
 using AlreLio.BusinessLogic;
 using AlreLio.Models;
 using Microsoft.AppCenter.Analytics;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

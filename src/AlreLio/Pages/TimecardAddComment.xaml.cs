@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using AlreLio.BusinessLogic;
 using AlreLio.Models;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Analytics;

@@ -3,7 +3,6 @@ using Splat;
 using System;
 using System.IO;
 using System.Linq;
-using Xamarin.Auth;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 using System.Collections.Generic;

@@ -1,0 +1,7 @@
+namespace AlreLio.Interfaces
+{
+    public interface IPdfViewer
+    {
+        void View(string filePath);
+    }
+}

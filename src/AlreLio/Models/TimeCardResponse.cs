@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AlreLio.Models
+{
+    public class TimeCardResponse
+    {
+        public List<TimeCard> Timecards { get; set; }
+    }
+}
