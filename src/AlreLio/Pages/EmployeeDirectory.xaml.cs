@@ -178,7 +178,6 @@ namespace AlreLio.Pages
                     LogHost.Default.Error(string.Format("EMPD:LPO {0}|{1} : {2}|{3}", objServiceResponse.ResponseStatusCode,
                         objServiceResponse.Error, objServiceResponse.ResponseDescription, objServiceResponse.ErrorDescription));
                     this.DisplayAlert("Error Loading Page", objServiceResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }
@@ -222,7 +221,6 @@ namespace AlreLio.Pages
                     LogHost.Default.Error(string.Format("EMPD:LDO {0}|{1} : {2}|{3}", objServiceResponse.ResponseStatusCode,
                         objServiceResponse.Error, objServiceResponse.ResponseDescription, objServiceResponse.ErrorDescription));
                     this.DisplayAlert("Error Loading Page", objServiceResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }
@@ -256,7 +254,6 @@ namespace AlreLio.Pages
                     LogHost.Default.Error(string.Format("EMPD:PS {0}|{1} : {2}|{3}", objServiceResponse.ResponseStatusCode,
                         objServiceResponse.Error, objServiceResponse.ResponseDescription, objServiceResponse.ErrorDescription));
                     this.DisplayAlert("Error Loading Page", objServiceResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
 
                 }
             }

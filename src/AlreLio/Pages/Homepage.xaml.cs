@@ -258,6 +258,9 @@ namespace AlreLio.Pages
                 taxdata.Add(empdir);
                 LogHost.Default.Info("HMP:GMI " + empdir.DataValue);
             }
+            var profile = new MenuItemObject() { TextValue = "My Profile", DataValue = "MyProfile" };
+            taxdata.Add(profile);
+            LogHost.Default.Info("HMP:GMI " + profile.DataValue);
 
             // Unlike the other two sections, this one is always added, even when the user has
             // neither pay stubs nor the directory. The menu therefore always has at least one

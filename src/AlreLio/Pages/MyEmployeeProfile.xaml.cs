@@ -90,7 +90,6 @@ namespace AlreLio.Pages
                 {
                     Splat.LogHost.Default.Error(string.Format("MEP:LMEP error {0}|{1} : {2}|{3}", response.Error, response.ResponseStatusCode, response.ErrorDescription, response.ResponseDescription));
                     DisplayAlert("Error Loading Page", response.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }

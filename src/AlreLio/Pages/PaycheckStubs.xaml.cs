@@ -208,7 +208,6 @@ namespace AlreLio.Pages
                 {
                     LogHost.Default.Error($"PCSB:GYO error {serviceResponse.Error}|{serviceResponse.ResponseStatusCode} : {serviceResponse.ErrorDescription}|{serviceResponse.ResponseDescription}");
                     DisplayAlert("Error Loading Page", serviceResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }
@@ -258,7 +257,6 @@ namespace AlreLio.Pages
                 {
                     LogHost.Default.Error($"PCSB:LPS error {serviceResponse.Error}|{serviceResponse.ResponseStatusCode} : {serviceResponse.ErrorDescription}|{serviceResponse.ResponseDescription}");
                     DisplayAlert("Error Loading Page", serviceResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }

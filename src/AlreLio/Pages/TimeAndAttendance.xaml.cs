@@ -270,7 +270,6 @@ namespace AlreLio.Pages
                 {
                     Splat.LogHost.Default.Error($"TAAT:GPI error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
                     DisplayAlert("Error Loading Page", objResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }
@@ -801,7 +800,6 @@ namespace AlreLio.Pages
                 {
                     Splat.LogHost.Default.Error($"TAAT:GCCC error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
                     DisplayAlert("Error Loading Data", objResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }

@@ -205,9 +205,8 @@ namespace AlreLio.Pages
 					// log error
 					LogHost.Default.Error("TCCO:GCOMM error " + objResponse.Error + "|" + objResponse.ResponseStatusCode + " : " + objResponse.ErrorDescription + "|" + objResponse.ResponseDescription);
 
-					// show the error and push the page again
+					// show the error
 					DisplayAlert("Error Loading Page", objResponse.ErrorDescription, "OK");
-					Navigation.PushAsync(this);
 				}
 			}
 		}

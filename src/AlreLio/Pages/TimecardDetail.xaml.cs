@@ -71,7 +71,6 @@ namespace AlreLio.Pages
                 {
                     LogHost.Default.Error($"TCD:GTD error {userResponse.Error}|{userResponse.ResponseStatusCode} : {userResponse.ErrorDescription}|{userResponse.ResponseDescription}");
                     DisplayAlert("Error Loading Page", userResponse.ErrorDescription, "OK");
-                    Navigation.PushAsync(this);
                 }
             }
         }

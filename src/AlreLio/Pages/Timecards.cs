@@ -204,9 +204,8 @@ namespace AlreLio.Pages
 					// log error
 					LogHost.Default.Error("TMCD:GYO error " + objResponse.Error + "|" + objResponse.ResponseStatusCode + " : " + objResponse.ErrorDescription + "|" + objResponse.ResponseDescription);
 
-					// show the error and push the page again
+					// show the error
 					DisplayAlert("Error Loading Page", objResponse.ErrorDescription, "OK");
-					Navigation.PushAsync(this);
 				}
 			}
 		}
@@ -264,9 +263,8 @@ namespace AlreLio.Pages
 					// log error
 					LogHost.Default.Error("TMCD:GPS error " + objResponse.Error + "|" + objResponse.ResponseStatusCode + " : " + objResponse.ErrorDescription + "|" + objResponse.ResponseDescription);
 
-					// show the error and push the page again
+					// show the error
 					DisplayAlert("Error Loading Page", objResponse.ErrorDescription, "OK");
-					Navigation.PushAsync(this);
 				}
 			}
 		}
@@ -319,9 +317,8 @@ namespace AlreLio.Pages
 					// log error
 					LogHost.Default.Error("TMCD:LTC error " + objResponse.Error + "|" + objResponse.ResponseStatusCode + " : " + objResponse.ErrorDescription + "|" + objResponse.ResponseDescription);
 
-					// show the error and push the page again
+					// show the error
 					DisplayAlert("Error Loading Page", objResponse.ErrorDescription, "OK");
-					Navigation.PushAsync(this);
 				}
 			}
 		}
