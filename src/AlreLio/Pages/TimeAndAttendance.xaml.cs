@@ -127,19 +127,17 @@ namespace AlreLio.Pages
 
         /// <summary>
         /// A change at cost center 1 reloads the level 2 codes. The handlers for levels 2 to 4
-        /// follow the same pattern and read children 8 to 10.
+        /// follow the same pattern with their own levels' picker positions.
         /// </summary>
         private void CostCenter1Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
             var CostCenter1_ID = 0;
             if (objTimeAndAttendanceInfo != null)
-                if (CostCenterGrid.Children.Count > 7)
-                    if (CostCenterGrid.Children[7] != null)
+                if (CostCenter1PickerGridPosition > -1 && CostCenterGrid.Children.Count > CostCenter1PickerGridPosition)
+                    if (CostCenterGrid.Children[CostCenter1PickerGridPosition] != null)
                     {
-                        // Child 7 is the cost center 1 picker when six labels precede the pickers
-                        // (project plus five levels). Nothing cascades until that child exists and
-                        // has items.
-                        var costPicker = (Picker)CostCenterGrid.Children[7];
+                        // Nothing cascades until the cost center 1 picker exists and has items.
+                        var costPicker = (Picker)CostCenterGrid.Children[CostCenter1PickerGridPosition];
                         if (costPicker != null)
                             if (costPicker.Items.Count > 0)
                             {
@@ -167,10 +165,10 @@ namespace AlreLio.Pages
         {
             var CostCenter2_ID = 0;
             if (objTimeAndAttendanceInfo != null)
-                if (CostCenterGrid.Children.Count > 8)
-                    if (CostCenterGrid.Children[8] != null)
+                if (CostCenter2PickerGridPosition > -1 && CostCenterGrid.Children.Count > CostCenter2PickerGridPosition)
+                    if (CostCenterGrid.Children[CostCenter2PickerGridPosition] != null)
                     {
-                        var costPicker = (Picker)CostCenterGrid.Children[8];
+                        var costPicker = (Picker)CostCenterGrid.Children[CostCenter2PickerGridPosition];
                         if (costPicker != null)
                             if (costPicker.Items.Count > 0)
                             {
@@ -192,10 +190,10 @@ namespace AlreLio.Pages
         {
             var CostCenter3_ID = 0;
             if (objTimeAndAttendanceInfo != null)
-                if (CostCenterGrid.Children.Count > 9)
-                    if (CostCenterGrid.Children[9] != null)
+                if (CostCenter3PickerGridPosition > -1 && CostCenterGrid.Children.Count > CostCenter3PickerGridPosition)
+                    if (CostCenterGrid.Children[CostCenter3PickerGridPosition] != null)
                     {
-                        var costPicker = (Picker)CostCenterGrid.Children[9];
+                        var costPicker = (Picker)CostCenterGrid.Children[CostCenter3PickerGridPosition];
                         if (costPicker != null)
                             if (costPicker.Items.Count > 0)
                             {
@@ -217,10 +215,10 @@ namespace AlreLio.Pages
         {
             var CostCenter4_ID = 0;
             if (objTimeAndAttendanceInfo != null)
-                if (CostCenterGrid.Children.Count > 10)
-                    if (CostCenterGrid.Children[10] != null)
+                if (CostCenter4PickerGridPosition > -1 && CostCenterGrid.Children.Count > CostCenter4PickerGridPosition)
+                    if (CostCenterGrid.Children[CostCenter4PickerGridPosition] != null)
                     {
-                        var costPicker = (Picker)CostCenterGrid.Children[10];
+                        var costPicker = (Picker)CostCenterGrid.Children[CostCenter4PickerGridPosition];
                         if (costPicker != null)
                             if (costPicker.Items.Count > 0)
                             {
@@ -811,15 +809,13 @@ namespace AlreLio.Pages
         /// </summary>
         private void UpdateCostCenterPicker(int CostCenterLevel, Dictionary<int, string> CostCenterDictionary)
         {
-            // The picker for a level is found at child index level + 6. CostCenterGrid holds every
-            // label first and then every picker, so with all six rows built (project plus five
-            // cost center levels) level 2 is child 8 and level 5 is child 11. The index matches
-            // that full layout.
-            int CostCenterPickerGridPosition = CostCenterLevel + 6;
+            // The picker for a level is at the child index SetDisplay computed for it; -1 when the
+            // level has no picker.
+            int CostCenterPickerGridPosition = new[] { CostCenter1PickerGridPosition, CostCenter2PickerGridPosition, CostCenter3PickerGridPosition, CostCenter4PickerGridPosition, CostCenter5PickerGridPosition }[CostCenterLevel - 1];
             
             if (CostCenterDictionary != null && CostCenterDictionary.Count > 0)
             {
-                if ((CostCenterGrid.Children.Count > CostCenterPickerGridPosition))
+                if (CostCenterPickerGridPosition > -1 && (CostCenterGrid.Children.Count > CostCenterPickerGridPosition))
                     if (CostCenterGrid.Children[CostCenterPickerGridPosition] != null)
                     {
                         var costPicker = (Picker)CostCenterGrid.Children[CostCenterPickerGridPosition];

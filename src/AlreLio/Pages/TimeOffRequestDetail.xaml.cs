@@ -344,7 +344,7 @@ namespace AlreLio.Pages
                // Call the API to update the record
                response = proxy.UpdateTimeOffRequestV2(_timeOffRequests.ToList());
 
-               if (response.HttpStatusCode.Equals(HttpStatusCode.OK))
+               if (response.HttpStatusCode == (long)HttpStatusCode.OK)
                {
                   foreach (var obj in requestsToRemove)
                   {

@@ -65,9 +65,6 @@ namespace AlreLio.Pages
             InitializeComponent();
             NavigationPage.SetBackButtonTitle(this, "Back");
 
-            // A recordID of zero or less loads nothing, and the page then acts as an add page.
-            GetComment(recordID);
-
             CommentDatePicker.MinimumDate = periodStartDate;
             CommentDatePicker.MaximumDate = periodEndDate;
             if (periodStartDate <= DateTime.Now.Date && periodEndDate >= DateTime.Now.Date)
@@ -76,6 +73,10 @@ namespace AlreLio.Pages
                 CommentDatePicker.Date = periodStartDate;
             else if (DateTime.Now.Date >= periodEndDate)
                 CommentDatePicker.Date = periodStartDate;
+
+            // The loaded comment's own date replaces the default above. A recordID of zero or less
+            // loads nothing, and the page then acts as an add page.
+            GetComment(recordID);
         }
 
         protected override void OnAppearing()
