@@ -63,6 +63,11 @@ namespace AlreLio
         public ApiConfiguration[] ApiConfiguration { get; set; }
 
         public ConnectionInfo ConnectionDetails { get; set; }
+
+        /// <summary>
+        /// Base address of the log collector LogUploaderService posts the log archives to.
+        /// </summary>
+        public string LogUploadBaseUrl { get; set; }
     }
 
     public class ApiConfiguration

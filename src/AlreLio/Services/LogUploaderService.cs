@@ -71,7 +71,7 @@ namespace AlreLio.Services
 
                 var logData = File.ReadAllText(path);
 
-                string requestUrl = "https://logs-01.loggly.com/bulk/LOGGLY_CUSTOMER_TOKEN/tag/ihrmobile," + installId + "/";
+                string requestUrl = DependencyService.Resolve<IConfigurationService>().GetConfiguration().LogUploadBaseUrl + "bulk/LOGGLY_CUSTOMER_TOKEN/tag/ihrmobile," + installId + "/";
 
                 try
                 {
