@@ -273,12 +273,13 @@ namespace Android.StandIn
                         return null;
                     });
                 case "date":
-                    return With<DatePicker>(target, picker => { picker.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture); });
+                    if (!DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+                        return "?? a date is yyyy-MM-dd";
+                    return With<DatePicker>(target, picker => { picker.Date = date; });
                 case "row":
                     return With<ListView>(target, list =>
                     {
-                        int index = int.Parse(value);
-                        if (index < 0 || index >= list.TemplatedItems.Count)
+                        if (!int.TryParse(value, out int index) || index < 0 || index >= list.TemplatedItems.Count)
                             return $"?? {target} has no row {value}";
                         list.NotifyRowTapped(index, list.TemplatedItems[index]);
                         return null;
@@ -323,7 +324,7 @@ namespace Android.StandIn
                 button.SendClicked();
                 return null;
             }
-            if (view is View tappable)
+            if (view is View tappable && Taps(tappable))
             {
                 foreach (var tap in tappable.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                     tap.SendTapped(tappable);
@@ -331,7 +332,7 @@ namespace Android.StandIn
             }
             var row = _rows.FirstOrDefault(r => r.Texts.Any(text => Same(text, target)));
             if (row.List == null)
-                return $"?? nothing to tap: {target}";
+                return view == null ? $"?? nothing to tap: {target}" : $"?? {target} does not respond to taps";
             row.List.NotifyRowTapped(row.Index, row.Cell);
             return null;
         }

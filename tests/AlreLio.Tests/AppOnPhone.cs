@@ -47,18 +47,28 @@ namespace AlreLio.Tests
 
         void Start()
         {
+            EndProcess();
+            Phone = Phone.Start(() => new MainActivity(), DataFolder,
+                _serverUrl == null ? null : () => DependencyService.Get<IAppSettings>().BaseApiUrl = _serverUrl);
+        }
+
+        /// <summary>
+        /// Clears what ends with the app's process: the session and the inactivity timer that the
+        /// sleep on quitting started.
+        /// </summary>
+        static void EndProcess()
+        {
             SessionVariables.Token = null;
             SessionVariables.MobileUser = null;
             SessionVariables.IsUserLoggedIn = false;
             SessionVariables.SessionTimedOut = false;
             InactivityHandler.Stop();
-            Phone = Phone.Start(() => new MainActivity(), DataFolder,
-                _serverUrl == null ? null : () => DependencyService.Get<IAppSettings>().BaseApiUrl = _serverUrl);
         }
 
         public void Dispose()
         {
             Phone.Quit();
+            EndProcess();
             Directory.Delete(DataFolder, true);
         }
     }
