@@ -83,9 +83,10 @@ namespace ApiServer
                     foreach (var code in data.ProjectCodes)
                         info.ProjectCodes[code.Key] = code.Value;
 
-                    // The codes of the open punch, or for the next punch the defaults; with
-                    // configuration 1 each level lists the children of the level above's choice.
-                    int[] chosen = open?.CostCenterIDs ?? new[] { rules.DefaultCostCenter1_ID, rules.DefaultCostCenter2_ID, rules.DefaultCostCenter3_ID, rules.DefaultCostCenter4_ID, rules.DefaultCostCenter5_ID };
+                    // The codes of the open work punch, or for the next punch (the page shows the
+                    // defaults unless clocked in) the defaults; with configuration 1 each level
+                    // lists the children of the level above's choice.
+                    int[] chosen = (info.TimeClockStatus == 1 ? open.CostCenterIDs : null) ?? new[] { rules.DefaultCostCenter1_ID, rules.DefaultCostCenter2_ID, rules.DefaultCostCenter3_ID, rules.DefaultCostCenter4_ID, rules.DefaultCostCenter5_ID };
                     var levels = new Dictionary<int, string>[5];
                     for (int level = 1; level <= 5; level++)
                         levels[level - 1] = rules.CostCenterConfiguration_ID switch
@@ -95,7 +96,7 @@ namespace ApiServer
                             _ => LookupEndpoints.CostCenters(data, level, null, null),
                         };
                     (info.CostCenter1Codes, info.CostCenter2Codes, info.CostCenter3Codes, info.CostCenter4Codes, info.CostCenter5Codes) = (levels[0], levels[1], levels[2], levels[3], levels[4]);
-                    if (open != null)
+                    if (info.TimeClockStatus == 1)
                         (info.ProjectCode_ID, info.CostCenter1_ID, info.CostCenter2_ID, info.CostCenter3_ID, info.CostCenter4_ID, info.CostCenter5_ID) =
                             (open.ProjectCodeID, chosen[0], chosen[1], chosen[2], chosen[3], chosen[4]);
                     (info.CostCenter1_Name, info.CostCenter2_Name, info.CostCenter3_Name, info.CostCenter4_Name, info.CostCenter5_Name) =

@@ -911,57 +911,9 @@ namespace AlreLio.Pages
                 switch (PunchType)
                 {
                     case 1: //Clock In
-                        switch (objTimeAndAttendanceInfo.TimeClockStatus)
-                        {
-                            // Clocking in from a break first ends the break with ClockOut. Any
-                            // status other than 204 No Content aborts before the clock-in punch.
-                            case 3: //On Break
-                                objResponse = new ServiceResponse();
-                                objResponse = objTimeClock.ClockOut(SessionVariables.MobileUser.PersonID);
-
-                                if (!objResponse.ResponseStatusCode.Equals(HttpStatusCode.NoContent))
-                                {
-                                    Splat.LogHost.Default.Error($"TAAT:PPB error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
-                                    DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
-                                    return;
-                                }
-                                break;
-                            case 4: //At Lunch
-                                // When LastPunch is null or does not parse, neither the meal check
-                                // nor the ClockOut runs, and the clock-in goes ahead directly.
-                                if (objTimeAndAttendanceInfo.LastPunch != null)
-                                    if (Helper.IsDateTime(objTimeAndAttendanceInfo.LastPunch.ToString()))
-                                    {
-                                        TimeSpan ts = DateTime.Now - objTimeAndAttendanceInfo.LastPunch.Value;
-                                        // Elapsed lunch time in fractional minutes. Example: lunch
-                                        // punched at 12:00:00 and now 12:25:30 gives 25.5; with
-                                        // MealBreakMinimumLength 30 the clock-in is refused. The
-                                        // test is strict, so exactly 30.0 minutes passes.
-                                        var punchLength = ts.TotalSeconds / 60;
-                                        if (objTimeAndAttendanceInfo.MealBreakMinimumLength > punchLength)
-                                        {
-                                            string message = $"Unable to Clock In:\nMeal Break must be longer than {objTimeAndAttendanceInfo.MealBreakMinimumLength.ToString()} minutes per Shift Policy.";
-                                            DisplayAlert("Alert", message, "OK");
-                                            return;
-                                        }
-
-                                        // The lunch is closed only after the minimum is met, so a
-                                        // refused clock-in leaves the user at lunch.
-                                        objResponse = new ServiceResponse();
-                                        objResponse = objTimeClock.ClockOut(SessionVariables.MobileUser.PersonID);
-
-                                        if (!objResponse.ResponseStatusCode.Equals(HttpStatusCode.NoContent))
-                                        {
-                                            Splat.LogHost.Default.Error($"TAAT:PPL error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
-                                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
-                                            return;
-                                        }
-                                    }
-                                break;
-                        }
-
-                        // Picker values are read only after any open break or lunch is closed. A
-                        // level without a picker yields 0.
+                        // Picker values are read and the required selections checked before any
+                        // open break or lunch is closed, so a refusal leaves it open. A level
+                        // without a picker yields 0.
                         Project_ID = GetCostCenterGridValue(0);
                         CostCenter1_ID = GetCostCenterGridValue(1);
                         CostCenter2_ID = GetCostCenterGridValue(2);
@@ -1048,6 +1000,55 @@ namespace AlreLio.Pages
                         }
 
                         #endregion
+
+                        switch (objTimeAndAttendanceInfo.TimeClockStatus)
+                        {
+                            // Clocking in from a break first ends the break with ClockOut. Any
+                            // status other than 204 No Content aborts before the clock-in punch.
+                            case 3: //On Break
+                                objResponse = new ServiceResponse();
+                                objResponse = objTimeClock.ClockOut(SessionVariables.MobileUser.PersonID);
+
+                                if (!objResponse.ResponseStatusCode.Equals(HttpStatusCode.NoContent))
+                                {
+                                    Splat.LogHost.Default.Error($"TAAT:PPB error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                                    DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                                    return;
+                                }
+                                break;
+                            case 4: //At Lunch
+                                // When LastPunch is null or does not parse, neither the meal check
+                                // nor the ClockOut runs, and the clock-in goes ahead directly.
+                                if (objTimeAndAttendanceInfo.LastPunch != null)
+                                    if (Helper.IsDateTime(objTimeAndAttendanceInfo.LastPunch.ToString()))
+                                    {
+                                        TimeSpan ts = DateTime.Now - objTimeAndAttendanceInfo.LastPunch.Value;
+                                        // Elapsed lunch time in fractional minutes. Example: lunch
+                                        // punched at 12:00:00 and now 12:25:30 gives 25.5; with
+                                        // MealBreakMinimumLength 30 the clock-in is refused. The
+                                        // test is strict, so exactly 30.0 minutes passes.
+                                        var punchLength = ts.TotalSeconds / 60;
+                                        if (objTimeAndAttendanceInfo.MealBreakMinimumLength > punchLength)
+                                        {
+                                            string message = $"Unable to Clock In:\nMeal Break must be longer than {objTimeAndAttendanceInfo.MealBreakMinimumLength.ToString()} minutes per Shift Policy.";
+                                            DisplayAlert("Alert", message, "OK");
+                                            return;
+                                        }
+
+                                        // The lunch is closed only after the minimum is met, so a
+                                        // refused clock-in leaves the user at lunch.
+                                        objResponse = new ServiceResponse();
+                                        objResponse = objTimeClock.ClockOut(SessionVariables.MobileUser.PersonID);
+
+                                        if (!objResponse.ResponseStatusCode.Equals(HttpStatusCode.NoContent))
+                                        {
+                                            Splat.LogHost.Default.Error($"TAAT:PPL error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                                            return;
+                                        }
+                                    }
+                                break;
+                        }
 
                         #region Clock In
                         
