@@ -83,9 +83,9 @@ namespace ApiServer
                     foreach (var code in data.ProjectCodes)
                         info.ProjectCodes[code.Key] = code.Value;
 
-                    // The codes of the open work punch, or for the next punch (the page shows the
-                    // defaults unless clocked in) the defaults; with configuration 1 each level
-                    // lists the children of the level above's choice.
+                    // Clocked in: the codes of the open punch; otherwise the defaults, which the
+                    // page shows for the next punch. With configuration 1 each level lists the
+                    // children of the level above's choice.
                     int[] chosen = (info.TimeClockStatus == 1 ? open.CostCenterIDs : null) ?? new[] { rules.DefaultCostCenter1_ID, rules.DefaultCostCenter2_ID, rules.DefaultCostCenter3_ID, rules.DefaultCostCenter4_ID, rules.DefaultCostCenter5_ID };
                     var levels = new Dictionary<int, string>[5];
                     for (int level = 1; level <= 5; level++)
