@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -50,7 +51,7 @@ namespace AlreLio.Tests
             Pick(app, screen, "North Depot");
             screen = app.Do("tap \"Clock In\"");
             Assert.Contains("label Current Status: Clocked In\n", screen);
-            Assert.Contains("label " + DateTime.Now.ToString("MM/dd/yyyy "), screen);
+            Assert.Contains("label " + DateTime.Now.ToString("MM/dd/yyyy ", CultureInfo.InvariantCulture), screen);
             Assert.Contains("button Clock In (disabled)\n", screen);
             Assert.Contains("button Clock Out\n", screen);
 
@@ -101,9 +102,8 @@ namespace AlreLio.Tests
         {
             using var server = new ApiServerOnLoopback();
             using var app = new AppOnPhone(server.Url);
-            string screen = SignInToTime(app, "jdoe");
 
-            screen = Pick(app, screen, "South");
+            string screen = Pick(app, SignInToTime(app, "jdoe"), "South");
 
             Assert.Contains("picker: [Select Site] | South Depot | South Office\n", screen);
             Pick(app, screen, "South Depot");
@@ -125,6 +125,106 @@ namespace AlreLio.Tests
             Assert.Contains("label Cannot Clock-In/Out from this IP Address\n", screen);
             foreach (string button in new[] { "Clock In", "Clock Out", "Break", "Lunch" })
                 Assert.Contains($"button {button} (disabled)\n", screen);
+        }
+
+        static string Day(DateTime date) => date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
+
+        /// <summary>jdoe's Timecards by the Time Cards button: the row given, and its range.</summary>
+        static string JdoeTimecards(AppOnPhone app, int row, out DateTime start, out DateTime end)
+        {
+            SignInToTime(app, "jdoe");
+            var range = Regex.Match(app.Do("tap \"Time Cards\""), $@"row {row}: (\S+) - (\S+) \|[^\n]*");
+            start = DateTime.Parse(range.Groups[1].Value, CultureInfo.GetCultureInfo("en-US"));
+            end = DateTime.Parse(range.Groups[2].Value, CultureInfo.GetCultureInfo("en-US"));
+            return range.Value;
+        }
+
+        [Fact]
+        public void AsmithSeesHerTimecardsByYearAndPaySchedule()
+        {
+            using var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            int year = DateTime.Today.Year;
+
+            string screen = SignInToTime(app, "asmith");
+
+            Assert.StartsWith("=== Timecards ===", screen);
+            Assert.Contains($"picker Year: Select Year | [{year}] | {year - 1}\n", screen);
+            Assert.Contains("picker Pay Schedule: Select Pay Schedule | [Bi-Weekly]\n", screen);
+            string newest = Regex.Match(screen, @"row 0: \d\d/\d\d/\d{4} - \d\d/\d\d/\d{4} \| Regular: \d+ \| OT: \d+\n").Value;
+            Assert.NotEmpty(newest);
+            screen = app.Do($"pick Year {year - 1}");
+            Assert.Matches($@"row \d+: 07/\d\d/{year - 1} - \d\d/\d\d/{year - 1} \| Regular: \d+ \| OT: \d+ \| Submitted\n", screen);
+            app.Do("pick \"Pay Schedule\" Select Pay Schedule");
+            app.Do($"pick Year {year}");
+            screen = app.Do("pick \"Pay Schedule\" Bi-Weekly");
+            Assert.Contains(newest, screen);
+            Assert.DoesNotMatch($@"07/\d\d/{year - 1}", screen);
+        }
+
+        [Fact]
+        public void JdoeSubmitsATimecardAfterTheAcknowledgement()
+        {
+            using var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            string row = JdoeTimecards(app, 0, out _, out _);
+            string regular = Regex.Match(row, @"Regular: (\d+)").Groups[1].Value;
+
+            string screen = app.Do("row TimecardsListView 0");
+
+            Assert.StartsWith("=== Timecard === tabs: [0 Summary] | 1 Detail | 2 Comments", screen);
+            Assert.Matches($@"label Pay Period\n.*label {Regex.Match(row, @"\S+ - \S+").Value}\n.*label Regular Hours\n.*label {regular}\n", screen);
+            Assert.Contains("alert Acknowledgement: I confirm that this timecard is accurate and complete. [Submit] [Cancel]", app.Do("tap Submit"));
+            app.Do("answer Cancel");
+            Assert.Contains(row + "\n", app.Do("back"));
+            app.Do("row TimecardsListView 0");
+            app.Do("tap Submit");
+            Assert.Contains("alert Alert: Successfully Submitted. [OK]", app.Do("answer Submit"));
+            screen = app.Do("answer OK");
+            Assert.DoesNotContain("button Submit", screen);
+            Assert.Contains(row + " | Submitted\n", app.Do("back"));
+        }
+
+        [Fact]
+        public void TheDetailTabListsThePeriodsClockDetails()
+        {
+            using var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            JdoeTimecards(app, 1, out DateTime start, out DateTime end);
+            app.Do("row TimecardsListView 1");
+
+            string screen = app.Do("tab 1");
+
+            var rows = Regex.Matches(screen, @"row \d+: (\S+) \d+:\d\d [AP]M \| \d+:\d\d [AP]M \| (Work|Break|Lunch) \| \d+\.\d\d h\n");
+            Assert.NotEmpty(rows);
+            Assert.All(rows, r => Assert.InRange(DateTime.Parse(r.Groups[1].Value, CultureInfo.GetCultureInfo("en-US")), start, end));
+        }
+
+        [Fact]
+        public void ACommentIsAddedOpenedWithItsOwnDateChangedAndDeleted()
+        {
+            using var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            JdoeTimecards(app, 1, out DateTime start, out _);
+            app.Do("row TimecardsListView 1");
+            app.Do("tab 2");
+            DateTime day = start.AddDays(3);
+
+            app.Do("tap \"Add Comment\"");
+            app.Do($"date CommentDatePicker {day:yyyy-MM-dd}");
+            app.Do("type CommentEditor Covered the late shift.");
+            Assert.Contains("alert Alert: Record Saved Successfully. [OK]", app.Do("tap Save"));
+            Assert.Contains($"{Day(day)} | Covered the late shift.\n", app.Do("answer OK"));
+
+            string screen = app.Do("tap \"Covered the late shift.\"");
+            Assert.Contains($"date {day:yyyy-MM-dd}\n", screen);
+            Assert.Contains("editor: Covered the late shift.\n", screen);
+            app.Do("type CommentEditor Covered the early shift.");
+            app.Do("tap Save");
+            Assert.Contains($"{Day(day)} | Covered the early shift.\n", app.Do("answer OK"));
+
+            app.Do("tap \"Covered the early shift.\"");
+            Assert.DoesNotContain("Covered the", app.Do("tap Delete"));
         }
     }
 }
