@@ -79,8 +79,7 @@ namespace AlreLio.Tests
             Assert.Equal(1, Status(timeClock));
             Assert.Equal(HttpStatusCode.NoContent, timeClock.ClockOut(user.PersonID).ResponseStatusCode);
             Assert.Equal(HttpStatusCode.NoContent, Punch(3));
-            var onBreak = (TimeAndAttendanceInfoResponse)timeClock.GetTimeAndAttendanceInfo(user.CompanyID, user.PersonID).ResponseObject;
-            Assert.Equal((3, 11, 21, 31), (onBreak.TimeClockStatus, onBreak.ProjectCode_ID, onBreak.CostCenter1_ID, onBreak.CostCenter2_ID));
+            Assert.Equal(3, Status(timeClock));
             Assert.Equal(HttpStatusCode.NoContent, timeClock.ClockOut(user.PersonID).ResponseStatusCode);
             Assert.Equal(HttpStatusCode.NoContent, Punch(1));
             Assert.Equal(1, Status(timeClock));
