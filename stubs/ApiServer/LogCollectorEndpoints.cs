@@ -12,7 +12,7 @@ namespace ApiServer
                 string body = await new StreamReader(request.Body).ReadToEndAsync();
                 Directory.CreateDirectory(folder);
                 string name = $"{DateTime.Now:yyyyMMdd-HHmmss-fff}-{string.Concat(tags.Select(c => char.IsLetterOrDigit(c) ? c : '_'))}.txt";
-                string path = Path.Combine(folder, name);
+                string path = Path.GetFullPath(Path.Combine(folder, name));
                 await File.WriteAllTextAsync(path, body);
                 Console.WriteLine($"LC:B {tags}: {body.Length} characters kept in {path}");
                 return Results.Ok(new { response = "ok" });
