@@ -255,6 +255,12 @@ namespace Android.StandIn
             if (_inBackground && verb != "resume")
                 return $"?? {AppLabel} is in the background; resume brings it back";
             var (target, value) = Split(rest);
+            bool dialogWaits;
+            lock (_dialogs)
+                dialogWaits = _dialogs.Count > 0;
+            // A waiting dialog is modal: the page beneath takes no touch until it is answered.
+            if (dialogWaits && "tap type enter pick date row tab".Split(' ').Contains(verb))
+                return "?? a dialog waits: answer it (or back)";
             switch (verb)
             {
                 case "tap":
