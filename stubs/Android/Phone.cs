@@ -272,7 +272,7 @@ namespace Android.StandIn
                 case "pick":
                     return With<Picker>(target, picker =>
                     {
-                        int index = picker.Items.ToList().FindIndex(item => Same(item, value));
+                        int index = picker.Items.ToList().FindIndex(item => Same(item, Unquote(value)));
                         if (index < 0)
                             return $"?? {target} has no item {value}";
                         picker.SelectedIndex = index;
