@@ -218,10 +218,12 @@ namespace AlreLio.Tests
             SignIn(app, "jdoe");
             app.Do("sleep");
 
-            // Fifteen minutes later the inactivity timer runs its handler.
+            // The fifteen minutes pass at once: the inactivity timer started by the sleep fires its
+            // own handler a single time.
             var timer = (Timer)typeof(InactivityHandler).GetField("inactivityTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var elapsed = (ElapsedEventHandler)typeof(Timer).GetField("_onIntervalElapsed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(timer);
-            elapsed(timer, null);
+            timer.AutoReset = false;
+            timer.Interval = 1;
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => SessionVariables.SessionTimedOut, 5000));
             string screen = app.Do("resume");
 
             Assert.StartsWith("=== Login ===", screen);
