@@ -137,6 +137,34 @@ namespace AlreLio.Tests
         }
 
         [Fact]
+        public void WithTheServerGoneThePayStubsDirectoryAndProfileAlertAndStayOpen()
+        {
+            var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            Open(app, "Employee Self Service", "Paycheck Stubs");
+            server.Dispose();
+
+            foreach (var (commands, title) in new[]
+            {
+                (new[] { $"pick YearPicker {DateTime.Today.Year - 1}" }, "=== Paycheck Stubs ==="),
+                (new[] { "back", "tap \"Employee Self Service\"", "tap \"Paycheck Stubs\"" }, "=== Paycheck Stubs ==="),
+                (new[] { "back", "tap \"Employee Self Service\"", "tap \"Employee Directory\"" }, "=== Employee Directory ==="),
+                (new[] { "tap Search" }, "=== Employee Directory ==="),
+                (new[] { "back", "tap \"Employee Self Service\"", "tap \"My Profile\"" }, "=== My Profile ==="),
+            })
+            {
+                string screen = "";
+                foreach (string command in commands)
+                    screen = app.Do(command);
+                Assert.StartsWith(title, screen);
+                Assert.Contains("alert Error Loading Page: ", screen);
+                while (screen.Contains("alert Error Loading Page: "))
+                    screen = app.Do("answer OK");
+                Assert.StartsWith(title, screen);
+            }
+        }
+
+        [Fact]
         public void AStatementThatCannotBeFetchedAlertsAndIsNeitherSavedNorOpened()
         {
             var server = new ApiServerOnLoopback();

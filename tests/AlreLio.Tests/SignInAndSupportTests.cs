@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Timers;
 using AlreLio.Interfaces;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xamarin.Forms;
 using Xunit;
 
@@ -58,6 +60,17 @@ namespace AlreLio.Tests
             screen = SignIn(app, "jdoe");
             Assert.StartsWith("=== Login ===", screen);
             Assert.Contains("label The device isn't currently connected to the internet.\n", screen);
+
+            // A proxy's error page in place of the token answer.
+            var proxy = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            proxy.MapPost("token", () => Results.Content("<html><body>Bad Gateway</body></html>", "text/html", null, 502));
+            proxy.StartAsync().Wait();
+            DependencyService.Get<IAppSettings>().BaseApiUrl = proxy.Urls.First() + "/";
+            screen = SignIn(app, "jdoe");
+            proxy.StopAsync().Wait();
+            Assert.StartsWith("=== Login ===", screen);
+            Assert.DoesNotContain("has stopped", screen);
+            Assert.Contains("button Login\n", screen);
         }
 
         [Fact]
@@ -118,6 +131,18 @@ namespace AlreLio.Tests
             Assert.Contains("list, 2 rows\n       row 0: Employee Directory\n       row 1: My Profile\n", screen);
 
             Assert.StartsWith("=== Timecards ===", app.Do("tap \"View/Manage Time\""));
+        }
+
+        [Fact]
+        public void BkimsTotalStatementAloneOffersBenefitStatements()
+        {
+            using var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            SignIn(app, "bkim");
+
+            app.Do("tap \"Benefit Management\"");
+
+            Assert.StartsWith("=== Benefit Statements ===", app.Do("tap \"Benefit Statements\""));
         }
 
         [Fact]

@@ -177,5 +177,26 @@ namespace AlreLio.Tests
             Assert.StartsWith("=== Time Off Request ===", screen);
             Assert.Contains("list, 8 rows", screen);
         }
+
+        [Fact]
+        public void WithTheTypesUnloadedARequestStillOpensAndAddDatesStillAddsTheDays()
+        {
+            var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            OpenTimeOff(app);
+            server.Dispose();
+
+            string screen = app.Do("row RequestsListView 0");
+            Assert.StartsWith("=== Time Off Request ===", screen);
+            Assert.Contains("alert Error Loading Page: ", screen);
+            app.Do("answer OK");
+            app.Do("back");
+            app.Do("tap \"Request Time Off\"");
+            app.Do("answer OK");
+
+            screen = app.Do("tap \"Add Dates\"");
+            Assert.Contains("alert Error Loading Blckout Dates: ", screen);
+            Assert.Contains($"row 0: {Today.ToShortDateString()} |", app.Do("answer OK"));
+        }
     }
 }

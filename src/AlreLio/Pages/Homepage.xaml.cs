@@ -218,9 +218,8 @@ namespace AlreLio.Pages
             }
             //Statement Section
             List<MenuItemObject> benstatementdata = new List<MenuItemObject>();
-            // The benefit item is added only when BenefitStatements is true.
-            // TotalBenefitsStatement alone adds nothing.
-            if (SessionVariables.MobileUser.BenefitStatements)
+            // The benefit item is added when BenefitStatements or TotalBenefitsStatement is true.
+            if (SessionVariables.MobileUser.BenefitStatements || SessionVariables.MobileUser.TotalBenefitsStatement)
             {
                 var benefitStatements = new MenuItemObject() { TextValue = "Benefit Statements", DataValue = "BenefitStatements" };
                 

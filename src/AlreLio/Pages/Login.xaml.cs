@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using AlreLio.BusinessLogic;
 using AlreLio.Interfaces;
 using AlreLio.Services;
@@ -84,8 +85,9 @@ namespace AlreLio.Pages
         public Login(bool attemptLogin)
         {
             this.InitializeComponent();
+            BindingContext = this;
             NavigationPage.SetBackButtonTitle(this, "Back");
-            AttemptLogin = true;
+            AttemptLogin = attemptLogin;
 
         }
 
@@ -156,13 +158,12 @@ namespace AlreLio.Pages
                     return;
                 }
             
-                // TryLogin is async void and is not awaited. Its login call is synchronous, so the
-                // busy state covers that call, but these resets run as soon as TryLogin reaches
-                // its first await.
+                // TryLogin is awaited, so the busy state lasts until it has finished and its errors
+                // reach the catch below.
                 this.IsLoading = true;
                 LoginButton.IsEnabled = false;
                 LogHost.Default.Info($"LGP:LB {EntryUser.Text}");
-                TryLogin(EntryUser.Text, EntryPassword.Text);
+                await TryLogin(EntryUser.Text, EntryPassword.Text);
                 this.IsLoading = false;
                 LoginButton.IsEnabled = true;
 
@@ -215,7 +216,7 @@ namespace AlreLio.Pages
         /// with NameResolutionFailure shows a generic retry; anything else shows the server's
         /// ErrorDescription.
         /// </summary>
-        private async void TryLogin(string userName, string password)
+        private async Task TryLogin(string userName, string password)
         {
             if (!string.IsNullOrWhiteSpace(userName) && !string.IsNullOrWhiteSpace(password))
             {

@@ -65,7 +65,7 @@ namespace AlreLio.Pages
             StartDatePicker.Date = RequestedDate;
             EndDatePicker.Date = RequestedDate;
 
-            if (PTOTypeID > 0)
+            if (PTOTypeID > 0 && _requestOffTypeOptions != null)
             {
                // The picker index is the key's position in the dictionary, which only works
                // because the picker items were added in the dictionary's own order. An unknown
@@ -139,8 +139,8 @@ namespace AlreLio.Pages
                }
             }
 
-            // Get request off type
-            if (RequestOffTypePicker != null)
+            // Get request off type; with no type loaded, none is selected and type ID 0 is sent
+            if (RequestOffTypePicker != null && RequestOffTypePicker.SelectedIndex > -1)
             {
                requestOffType = RequestOffTypePicker.Items[RequestOffTypePicker.SelectedIndex];
                // The type ID is found by matching the picker's display text against the dictionary
