@@ -127,6 +127,40 @@ namespace AlreLio.Tests
                 Assert.Contains($"button {button} (disabled)\n", screen);
         }
 
+        [Fact]
+        public void WithTheServerGoneTheTimeClockAlertsAndStaysOpen()
+        {
+            var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            SignInToTime(app, "jdoe");
+            server.Dispose();
+
+            Assert.Contains("alert Error Loading Data: ", Pick(app, app.Screen(), "South"));
+            Pick(app, app.Do("answer OK"), "North Depot");
+            app.Do("answer OK");
+            Assert.Contains("alert Alert: An error occurred while processing the request. [OK]", app.Do("tap \"Clock In\""));
+            Assert.Contains("label Current Status: Clocked Out\n", app.Do("answer OK"));
+            string screen = Reopen(app);
+            Assert.StartsWith("=== Time and Attendance ===", screen);
+            Assert.Contains("alert Error Loading Page: ", screen);
+        }
+
+        [Fact]
+        public void AClockOutOrBreakTheServerCannotTakeIsReported()
+        {
+            var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            Pick(app, SignInToTime(app, "jdoe"), "North Depot");
+            app.Do("tap \"Clock In\"");
+            server.Dispose();
+
+            foreach (string button in new[] { "\"Clock Out\"", "Break" })
+            {
+                Assert.Contains("alert Alert: An error occurred while processing the request. [OK]", app.Do("tap " + button));
+                Assert.Contains("label Current Status: Clocked In\n", app.Do("answer OK"));
+            }
+        }
+
         static string Day(DateTime date) => date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
         /// <summary>jdoe's Timecards by the Time Cards button: the row given, and its range.</summary>
@@ -198,6 +232,41 @@ namespace AlreLio.Tests
             var rows = Regex.Matches(screen, @"row \d+: (\S+) \d+:\d\d [AP]M \| \d+:\d\d [AP]M \| (Work|Break|Lunch) \| \d+\.\d\d h\n");
             Assert.NotEmpty(rows);
             Assert.All(rows, r => Assert.InRange(DateTime.Parse(r.Groups[1].Value, CultureInfo.GetCultureInfo("en-US")), start, end));
+        }
+
+        [Fact]
+        public void WithTheServerGoneTheTimecardPagesAlertAndStayOpen()
+        {
+            var server = new ApiServerOnLoopback();
+            using var app = new AppOnPhone(server.Url);
+            JdoeTimecards(app, 1, out DateTime start, out _);
+            app.Do("row TimecardsListView 1");
+            app.Do("tab 2");
+            app.Do("tap \"Add Comment\"");
+            app.Do($"date CommentDatePicker {start:yyyy-MM-dd}");
+            app.Do("type CommentEditor Late bus.");
+            app.Do("tap Save");
+            app.Do("answer OK");
+            server.Dispose();
+
+            foreach (var (command, title) in new[]
+            {
+                ("tap \"Late bus.\"", "=== Comment ==="),
+                ("back", "=== Timecard ==="),
+                ("back", "=== Timecards ==="),
+                ($"pick Year {start.Year - 1}", "=== Timecards ==="),
+                ("row TimecardsListView 0", "=== Timecard ==="),
+                ("back", "=== Timecards ==="),
+                ("back", "=== Time and Attendance ==="),
+                ("tap \"Time Cards\"", "=== Timecards ==="),
+            })
+            {
+                string screen = app.Do(command);
+                Assert.StartsWith(title, screen);
+                while (screen.Contains("alert Error Loading Page: "))
+                    screen = app.Do("answer OK");
+                Assert.StartsWith(title, screen);
+            }
         }
 
         [Fact]

@@ -237,12 +237,13 @@ namespace AlreLio.Pages
         }
         
         /// <summary>
-        /// Redraws the clock each second. Returning true keeps Device.StartTimer repeating.
+        /// Redraws the clock each second while the page is on the navigation stack. Once it has
+        /// been popped, returning false stops Device.StartTimer.
         /// </summary>
         private bool OnTimerTick()
         {
             ClockLabel.Text = DateTime.Now.ToString("h:mm:ss tt");
-            return true;
+            return Navigation.NavigationStack.Contains(this);
         }
 
         /// <summary>
@@ -664,6 +665,7 @@ namespace AlreLio.Pages
                 if (objTimeAndAttendanceInfo.LastPunch != null)
                 {
                     LastPunchLabel.Text = objTimeAndAttendanceInfo.LastPunch.Value.ToString("MM/dd/yyyy H:mm");
+                    LastPunchLabel.IsVisible = true;
                 }
                 else
                     LastPunchLabel.IsVisible = false;
@@ -831,29 +833,30 @@ namespace AlreLio.Pages
 
                 if (objTimeAndAttendanceInfo != null)
                 {
-                    // After a level's codes are stored, the next required level is reloaded with
-                    // parent 0, so one change ripples down as far as level 5.
+                    // After a level's codes are stored, the next required level is reloaded under
+                    // the code now selected at this level, so one change ripples down as far as
+                    // level 5.
                     switch (CostCenterLevel)
                     {
                         case 1:
                             objTimeAndAttendanceInfo.CostCenter1Codes = CostCenterDictionary;
                             if (objTimeAndAttendanceInfo.RequireCC2Entry_TC)
-                                GetCostCenterCodes(2, 0);
+                                GetCostCenterCodes(2, GetCostCenterGridValue(1));
                             break;
                         case 2:
                             objTimeAndAttendanceInfo.CostCenter2Codes = CostCenterDictionary;
                             if (objTimeAndAttendanceInfo.RequireCC3Entry_TC)
-                                GetCostCenterCodes(3, 0);
+                                GetCostCenterCodes(3, GetCostCenterGridValue(2));
                             break;
                         case 3:
                             objTimeAndAttendanceInfo.CostCenter3Codes = CostCenterDictionary;
                             if (objTimeAndAttendanceInfo.RequireCC4Entry_TC)
-                                GetCostCenterCodes(4, 0);
+                                GetCostCenterCodes(4, GetCostCenterGridValue(3));
                             break;
                         case 4:
                             objTimeAndAttendanceInfo.CostCenter4Codes = CostCenterDictionary;
                             if (objTimeAndAttendanceInfo.RequireCC5Entry_TC)
-                                GetCostCenterCodes(5, 0);
+                                GetCostCenterCodes(5, GetCostCenterGridValue(4));
                             break;
                         case 5:
                             objTimeAndAttendanceInfo.CostCenter5Codes = CostCenterDictionary;
@@ -1067,7 +1070,10 @@ namespace AlreLio.Pages
                             SetDisplay();
                         }
                         else
+                        {
                             Splat.LogHost.Default.Error($"TAAT:UTC error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                        }
 
                         #endregion
                         break;
@@ -1081,7 +1087,10 @@ namespace AlreLio.Pages
                             SetDisplay();
                         }
                         else
+                        {
                             Splat.LogHost.Default.Error($"TAAT:CLO error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                        }
                         break;
                     // Starting a break first closes the current punch with ClockOut and then opens
                     // a break punch carrying the selected codes. If ClockOut does not return 204,
@@ -1108,8 +1117,16 @@ namespace AlreLio.Pages
                                 SetDisplay();
                             }
                             else
+                            {
                                 Splat.LogHost.Default.Error($"TAAT:UTCB error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                                DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                                // The clock out went through, so the page is reloaded to show it.
+                                GetPageInfo();
+                                SetDisplay();
+                            }
                         }
+                        else
+                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
                         break;
                     // Lunch takes the same two steps as break but sends punch kind 2.
                     case 4: //Lunch
@@ -1134,8 +1151,16 @@ namespace AlreLio.Pages
                                 SetDisplay();
                             }
                             else
+                            {
                                 Splat.LogHost.Default.Error($"TAAT:UTCL error {objResponse.Error}|{objResponse.ResponseStatusCode} : {objResponse.ErrorDescription}|{objResponse.ResponseDescription}");
+                                DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
+                                // The clock out went through, so the page is reloaded to show it.
+                                GetPageInfo();
+                                SetDisplay();
+                            }
                         }
+                        else
+                            DisplayAlert("Alert", "An error occurred while processing the request.", "OK");
                         break;
                 }
             }
