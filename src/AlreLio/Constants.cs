@@ -5,11 +5,12 @@ namespace AlreLio
     public static class InactivityHandler
     {
         /// <summary>
-        /// Calling Start again makes a new timer without stopping the old one, and the old one
-        /// keeps firing.
+        /// Calling Start again stops the old timer and makes a new one, so the countdown begins
+        /// again from zero.
         /// </summary>
         public static void Start()
         {
+            Stop();
             inactivityTimer = new System.Timers.Timer();
             // A System.Timers.Timer repeats by default, so the handler runs every 15 minutes until
             // Stop, not just once.

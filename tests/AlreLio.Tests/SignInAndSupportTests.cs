@@ -29,6 +29,9 @@ namespace AlreLio.Tests
             return app.Do("enter SupportCodeEntry");
         }
 
+        static Timer InactivityTimer() =>
+            (Timer)typeof(InactivityHandler).GetField("inactivityTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
         static Configuration LoadedConfiguration() => DependencyService.Get<IConfigurationService>().GetConfiguration();
 
         [Fact]
@@ -245,7 +248,7 @@ namespace AlreLio.Tests
 
             // The fifteen minutes pass at once: the inactivity timer started by the sleep fires its
             // own handler a single time.
-            var timer = (Timer)typeof(InactivityHandler).GetField("inactivityTimer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var timer = InactivityTimer();
             timer.AutoReset = false;
             timer.Interval = 1;
             Assert.True(System.Threading.SpinWait.SpinUntil(() => SessionVariables.SessionTimedOut, 5000));
@@ -256,6 +259,18 @@ namespace AlreLio.Tests
             Assert.Contains("entry User ID: \n", screen);
             app.Restart();
             Assert.StartsWith("=== Login ===", app.Screen());
+        }
+
+        [Fact]
+        public void StartingTheInactivityTimerAgainStopsTheEarlierOne()
+        {
+            InactivityHandler.Start();
+            var first = InactivityTimer();
+
+            InactivityHandler.Start();
+            InactivityHandler.Stop();
+
+            Assert.False(first.Enabled);
         }
     }
 }

@@ -44,12 +44,12 @@ namespace AlreLio.Services
             }
 
             IProxyInfoProvider proxyInfoProvider = DependencyService.Resolve<IProxyInfoProvider>();
-            var httpClientHandler = new HttpClientHandler()
+            using var httpClientHandler = new HttpClientHandler()
             {
                 Proxy = proxyInfoProvider.GetProxySettings()
             };
 
-            var client = new HttpClient(httpClientHandler)
+            using var client = new HttpClient(httpClientHandler)
             {
                 Timeout = new TimeSpan(0, 0, 30)
             };
@@ -75,9 +75,9 @@ namespace AlreLio.Services
 
                 try
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Post, requestUrl);
+                    using var request = new HttpRequestMessage(HttpMethod.Post, requestUrl);
                     request.Content = new StringContent(logData, System.Text.Encoding.UTF8, "text/plain");
-                    var response = await client.SendAsync(request);
+                    using var response = await client.SendAsync(request);
 
                     // An archive is deleted only after a 200 response; other status codes leave it
                     // for the next Send.
@@ -93,15 +93,15 @@ namespace AlreLio.Services
                 }
                 catch (Exception e)
                 {
-                    // Exceptions are logged but not counted as failures, so a timeout or network
-                    // error still lets Send return true while the archive stays on disk.
+                    // A timeout or network error counts as a failure; the archive stays on disk.
                     LogHost.Default.Error($"LUSV:Error {e.GetType().Name}: {e.Message}\n{e.StackTrace}");
+                    failureCount++;
                 }
 
             }
 
             LogHost.Default.Info($"Sent logs ({successCount} ok, {failureCount} failed)");
-            // True when no upload received a non-200 response, including when there were no
+            // True when every upload received a 200 response, including when there were no
             // archives at all.
             return failureCount == 0;
         }

@@ -21,6 +21,11 @@ namespace AlreLio.Services {
 
         private const int _numberOfArchiveLogsToPreserve = 2;
 
+        /// <summary>
+        /// Held around each append, so two threads never write at the same end offset.
+        /// </summary>
+        private static readonly object _appendLock = new object();
+
         public double FileSizeLimitInMB { get; set; } = 0.1;   // default to 100 KB
         public bool EnableAppCenterTracing { get; set; } = true;
         private IAppSettings appSettings;
@@ -133,9 +138,9 @@ namespace AlreLio.Services {
                 string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), LOGFILE_NAME);
                 long nextLogLength = 0;
 
-                // ReadWrite sharing lets the upload path and other writers open the file at the
-                // same time; there is no locking, so appends from different threads can
-                // interleave.
+                // ReadWrite sharing lets the upload path open the file at the same time; appends
+                // from different threads take turns under the lock.
+                lock (_appendLock)
                 using (var fileStream = File.Open(logFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
                 {
                     // Always append to the end of the file
