@@ -118,7 +118,7 @@ namespace AlreLio.Pages
                                 objEmployee.GetPayStubReport(objPayStub.PersonID, objPayStub.CompanyID, objPayStub.PayPeriodStart,
                                     objPayStub.PayPeriodEnd, objPayStub.Indicator, objPayStub.CheckNumber, objPayStub.PayDate, objPayStub.DataStub));
 
-                            if ((int)serviceResponse.ResponseStatusCode == 200 && serviceResponse.ResponseObject is not null)
+                            if (serviceResponse.ResponseStatusCode == System.Net.HttpStatusCode.OK && serviceResponse.ResponseObject is not null)
                             {
                                 reportResponse = (ReportResponse)serviceResponse.ResponseObject;
 
@@ -174,7 +174,7 @@ namespace AlreLio.Pages
 
                 serviceResponse = lookups.GetYearOptions(SessionVariables.MobileUser.CompanyID);
 
-                if ((int)serviceResponse.ResponseStatusCode == 200 && serviceResponse.ResponseObject is not null)
+                if (serviceResponse.ResponseStatusCode == System.Net.HttpStatusCode.OK && serviceResponse.ResponseObject is not null)
                 {
                     dropdownDataResponse = (DropdownDataResponse)serviceResponse.ResponseObject;
 
@@ -243,7 +243,7 @@ namespace AlreLio.Pages
                 PayStubResponse payStubResponse = new PayStubResponse();
                 serviceResponse = employeeWebService.GetPayStubsByDate(SessionVariables.MobileUser.PersonID, startDate);
 
-                if ((int)serviceResponse.ResponseStatusCode == 200 && serviceResponse.ResponseObject is not null)
+                if (serviceResponse.ResponseStatusCode == System.Net.HttpStatusCode.OK && serviceResponse.ResponseObject is not null)
                 {
                     payStubResponse = (PayStubResponse)serviceResponse.ResponseObject;
                     _lstPayStubs = payStubResponse.PayStubs;

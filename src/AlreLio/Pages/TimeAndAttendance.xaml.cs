@@ -283,10 +283,9 @@ namespace AlreLio.Pages
                 int labelCount = 0;
                 int ProjectGridRowPosition = 0;
 
-                // TimeClockStatus 1 is clocked in. A clocked-in user sees the codes of the open
-                // punch. Any other status means the next punch is being prepared, so pickers
-                // preselect the defaults.
-                if (objTimeAndAttendanceInfo.TimeClockStatus.Equals(1)) //Clocked In
+                // A clocked-in user sees the codes of the open punch. Any other status means the
+                // next punch is being prepared, so pickers preselect the defaults.
+                if (objTimeAndAttendanceInfo.TimeClockStatus.Equals((int)Helper.TimeClockStatus.Clocked_In))
                     EditPunch = false;
                 else
                     EditPunch = true;
@@ -676,9 +675,9 @@ namespace AlreLio.Pages
                 BreakButton.IsEnabled = true;
                 LunchButton.IsEnabled = true;
 
-                switch (objTimeAndAttendanceInfo.TimeClockStatus)
+                switch ((Helper.TimeClockStatus)objTimeAndAttendanceInfo.TimeClockStatus)
                 {
-                    case 1: //Clocked In
+                    case Helper.TimeClockStatus.Clocked_In:
                         ClockInButton.IsEnabled = false;
                         ClockOutButton.IsEnabled = true;
                         BreakButton.IsEnabled = true;
@@ -688,7 +687,7 @@ namespace AlreLio.Pages
                         // not clocked in.
                         CostCenterGrid.IsEnabled = false;
                         break;
-                    case 2: //Not Clocked In
+                    case Helper.TimeClockStatus.Clocked_Out:
                         ClockInButton.IsEnabled = true;
                         ClockOutButton.IsEnabled = false;
                         BreakButton.IsEnabled = false;
@@ -696,7 +695,7 @@ namespace AlreLio.Pages
                         PunchStatusLabel.Text = "Current Status: Clocked Out";
                         CostCenterGrid.IsEnabled = true;
                         break;
-                    case 3: //On Break
+                    case Helper.TimeClockStatus.Clocked_In_RestPeriod:
                         ClockInButton.IsEnabled = true;
                         ClockOutButton.IsEnabled = false;
                         BreakButton.IsEnabled = false;
@@ -704,7 +703,7 @@ namespace AlreLio.Pages
                         PunchStatusLabel.Text = "Current Status: On Break";
                         CostCenterGrid.IsEnabled = true;
                         break;
-                    case 4: //On Lunch
+                    case Helper.TimeClockStatus.Clocked_In_Lunch:
                         ClockInButton.IsEnabled = true;
                         ClockOutButton.IsEnabled = false;
                         BreakButton.IsEnabled = false;
@@ -1004,11 +1003,11 @@ namespace AlreLio.Pages
 
                         #endregion
 
-                        switch (objTimeAndAttendanceInfo.TimeClockStatus)
+                        switch ((Helper.TimeClockStatus)objTimeAndAttendanceInfo.TimeClockStatus)
                         {
                             // Clocking in from a break first ends the break with ClockOut. Any
                             // status other than 204 No Content aborts before the clock-in punch.
-                            case 3: //On Break
+                            case Helper.TimeClockStatus.Clocked_In_RestPeriod:
                                 objResponse = new ServiceResponse();
                                 objResponse = objTimeClock.ClockOut(SessionVariables.MobileUser.PersonID);
 
@@ -1019,7 +1018,7 @@ namespace AlreLio.Pages
                                     return;
                                 }
                                 break;
-                            case 4: //At Lunch
+                            case Helper.TimeClockStatus.Clocked_In_Lunch:
                                 // When LastPunch is null or does not parse, neither the meal check
                                 // nor the ClockOut runs, and the clock-in goes ahead directly.
                                 if (objTimeAndAttendanceInfo.LastPunch != null)

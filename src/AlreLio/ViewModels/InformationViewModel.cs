@@ -145,7 +145,7 @@ namespace AlreLio.ViewModels
 
     private void GenerateAlmostAFullLog()
     {
-      var fileInfo = new FileInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "iHRLog.txt"));
+      var fileInfo = new FileInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Logger.LOGFILE_NAME));
 
       // Grows the log through the normal logger. The file size itself is never checked here.
       for (int i = 0; i < 1725; i++)
